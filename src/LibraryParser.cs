@@ -119,6 +119,7 @@ namespace iTunesFolderWatch
             }
 
             nav = null;
+            reader.Close();
             reader = null;
         }
 
