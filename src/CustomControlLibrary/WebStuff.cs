@@ -18,8 +18,8 @@ namespace CustomControlLibrary
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                request.Timeout = 10000;
-                request.ReadWriteTimeout = 10000;
+                request.Timeout = 5000;
+                request.ReadWriteTimeout = 5000;
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
