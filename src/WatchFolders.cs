@@ -191,18 +191,16 @@ namespace iTunesFolderWatch
 
         private void btnRemoveDead_Click(object sender, EventArgs e)
         {
-            iTunesAppClass itunes = new iTunesAppClass();
+            ArrayList deadIds = new ArrayList();
             foreach (object[] bits in deadTracks)
             {
-                foreach (IITTrack track in itunes.LibraryPlaylist.Tracks)
-                {
-                    if (track.TrackDatabaseID == (int)bits[1])
-                    {
-                        Program.DoDiagnostic("Remove: " + bits[0]);
-                        track.Delete();
-                        break;
-                    }
-                }
+                Program.DoDiagnostic("Remove: " + bits[0]);
+                deadIds.Add(bits[1]);
+            }
+            foreach (IITTrack track in new iTunesAppClass().LibraryPlaylist.Tracks)
+            {
+                if (deadIds.Contains(track.TrackDatabaseID))
+                    track.Delete();
             }
             Scan();
         }
