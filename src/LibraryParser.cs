@@ -75,7 +75,17 @@ namespace iTunesFolderWatch
             // No resolver is set, so the plist DTD reference is not fetched over the network.
             reader.XmlResolver = null;
 
-            XPathDocument nav = new XPathDocument(reader);
+            XPathDocument nav;
+            try
+            {
+                nav = new XPathDocument(reader);
+            }
+            finally
+            {
+                // XPathDocument has read the whole file, so it is released here, also when the
+                // file is not valid XML or lacks the music folder.
+                reader.Close();
+            }
             XPathNavigator nav2 = nav.CreateNavigator();
 
             // Can't use descendants as the master tracks list has different format
@@ -119,7 +129,6 @@ namespace iTunesFolderWatch
             }
 
             nav = null;
-            reader.Close();
             reader = null;
         }
 

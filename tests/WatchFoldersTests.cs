@@ -58,6 +58,12 @@ namespace iTunesFolderWatch.Tests
             Click("btnAddFiles");
             Assert.Empty(Find<ListBox>("lstNewFiles").Items);
             form.Close();
+
+            // a library that fails to parse is not left open
+            string library = Path.GetTempFileName();
+            File.WriteAllText(library, "<plist><dict/></plist>");
+            Assert.ThrowsAny<Exception>(() => new LibraryParser(library).ParseLibrary(false));
+            File.WriteAllText(library, "");
         }
 
         [Fact]
