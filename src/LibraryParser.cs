@@ -109,7 +109,8 @@ namespace iTunesFolderWatch
                     _originalMusicFolder = ((System.String)nav3.Current.Value);
                     _musicFolder = _originalMusicFolder.Replace("file://localhost//", "//");
                     _musicFolder = _musicFolder.Replace("file://localhost/", string.Empty);
-                    _musicFolder = HttpUtility.UrlDecode(_musicFolder);
+                    // A literal '+' is kept, as in the track locations.
+                    _musicFolder = HttpUtility.UrlDecode(_musicFolder.Replace("+", "%2B"));
                     _musicFolder = _musicFolder.Replace('/', Path.DirectorySeparatorChar);
                     break;
                 }
