@@ -211,12 +211,11 @@ namespace iTunesFolderWatch
                             Properties.Settings.Default.Save();
                         }
 
-                        if ((Mode == "Foreground") && (updatecheck != ""))
+                        if ((Mode == "Foreground") && (updatecheck.Contains("|")))
                         {
                             DoDebug("Check Version");
                             // The version is taken from the first '|' field of the online list; a
-                            // response without '|' throws and ends startup through the outer
-                            // catch.
+                            // response without '|', such as an error page, is not checked.
                             string latestv = updatecheck.Split('|')[1];
                             DoDebug("current " + Version + " latest " + latestv);
                             if ((!String.IsNullOrEmpty(latestv)) && (Version.CompareTo(latestv) < 0))
@@ -298,24 +297,31 @@ namespace iTunesFolderWatch
                 if (debugMode)
                 {
                     StreamWriter f = debugFile.AppendText();
-                    // The session header is written only before the first line that is logged
-                    // successfully.
-                    if (debugged == false)
+                    try
                     {
-                        f.WriteLine("===================== iTunes Folder Watch ========================");
-                        f.WriteLine("Version " + Version);
-                        f.WriteLine("Session Started " + StartTime.ToLongDateString() + " " + StartTime.ToLongTimeString());
-                        f.WriteLine("Mode = " + Mode);
-                        // The Run entry and AutoAdd value are read once, for the header; a missing
-                        // key gives null and throws, which drops the line.
-                        string exe = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Run", "iTunesFolderWatch", "").ToString();
-                        bool autoStart = (exe != "");
-                        f.WriteLine("Auto-Start = " + autoStart.ToString());
-                        f.WriteLine("Auto-Add = " + Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\iTunesFolderWatch", "AutoAdd", "false").ToString());
-                        f.WriteLine("==================================================================");
+                        // The session header is written only before the first line that is logged
+                        // successfully.
+                        if (debugged == false)
+                        {
+                            f.WriteLine("===================== iTunes Folder Watch ========================");
+                            f.WriteLine("Version " + Version);
+                            f.WriteLine("Session Started " + StartTime.ToLongDateString() + " " + StartTime.ToLongTimeString());
+                            f.WriteLine("Mode = " + Mode);
+                            // The Run entry and AutoAdd value are read once, for the header; a missing
+                            // key gives null and throws, which drops the line.
+                            string exe = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Run", "iTunesFolderWatch", "").ToString();
+                            bool autoStart = (exe != "");
+                            f.WriteLine("Auto-Start = " + autoStart.ToString());
+                            f.WriteLine("Auto-Add = " + Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\iTunesFolderWatch", "AutoAdd", "false").ToString());
+                            f.WriteLine("==================================================================");
+                        }
+                        f.WriteLine(debugPrefix() + txt);
                     }
-                    f.WriteLine(debugPrefix() + txt);
-                    f.Close();
+                    finally
+                    {
+                        // A header line can throw, so the file is closed either way.
+                        f.Close();
+                    }
                     debugged = true;
                 }
             }
