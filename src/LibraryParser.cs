@@ -104,9 +104,9 @@ namespace iTunesFolderWatch
             nav3 = nav3.Current.SelectChildren(XPathNodeType.All);
             while ((nav3.MoveNext()))
             {
-                if (((System.String)nav3.Current.Value == "Music Folder") && (nav3.MoveNext()))
+                if ((nav3.Current.Value == "Music Folder") && (nav3.MoveNext()))
                 {
-                    _originalMusicFolder = ((System.String)nav3.Current.Value);
+                    _originalMusicFolder = nav3.Current.Value;
                     _musicFolder = _originalMusicFolder.Replace("file://localhost//", "//");
                     _musicFolder = _musicFolder.Replace("file://localhost/", string.Empty);
                     // A literal '+' is kept, as in the track locations.
