@@ -75,10 +75,10 @@ namespace iTunesFolderWatch
             // No resolver is set, so the plist DTD reference is not fetched over the network.
             reader.XmlResolver = null;
 
-            XPathDocument nav;
+            XPathDocument document;
             try
             {
-                nav = new XPathDocument(reader);
+                document = new XPathDocument(reader);
             }
             finally
             {
@@ -86,7 +86,7 @@ namespace iTunesFolderWatch
                 // file is not valid XML or lacks the music folder.
                 reader.Close();
             }
-            XPathNavigator nav2 = nav.CreateNavigator();
+            XPathNavigator navigator = document.CreateNavigator();
 
             // Can't use descendants as the master tracks list has different format
             // and will only list the "Music" folder with //dict/key[text()='Music Folder']/following-sibling::*[1]
@@ -95,18 +95,18 @@ namespace iTunesFolderWatch
             // until we get the key with text 'Music Folder'
             // then we take the next element as the Music Folder URI.
       
-            XPathNodeIterator nav3 = nav2.Select("/plist/dict");
+            XPathNodeIterator nodes = navigator.Select("/plist/dict");
       
-            nav3.MoveNext();
+            nodes.MoveNext();
       
             // Children alternate key, value, so the element after the "Music Folder" key is its
             // URL.
-            nav3 = nav3.Current.SelectChildren(XPathNodeType.All);
-            while ((nav3.MoveNext()))
+            nodes = nodes.Current.SelectChildren(XPathNodeType.All);
+            while ((nodes.MoveNext()))
             {
-                if ((nav3.Current.Value == "Music Folder") && (nav3.MoveNext()))
+                if ((nodes.Current.Value == "Music Folder") && (nodes.MoveNext()))
                 {
-                    _originalMusicFolder = nav3.Current.Value;
+                    _originalMusicFolder = nodes.Current.Value;
                     _musicFolder = _originalMusicFolder.Replace("file://localhost//", "//");
                     _musicFolder = _musicFolder.Replace("file://localhost/", string.Empty);
                     // A literal '+' is kept, as in the track locations.
@@ -122,14 +122,14 @@ namespace iTunesFolderWatch
             }
 
             // Each track is a dict inside the Tracks dict, which sits inside the root dict.
-            nav3 = nav2.Select("/plist/dict/dict/dict");
-            while ((nav3.MoveNext()))
+            nodes = navigator.Select("/plist/dict/dict/dict");
+            while ((nodes.MoveNext()))
             {
-                parseTrack(nav3.Current.SelectChildren(XPathNodeType.All));
+                parseTrack(nodes.Current.SelectChildren(XPathNodeType.All));
                 total++;
             }
 
-            nav = null;
+            document = null;
             reader = null;
         }
 
@@ -137,7 +137,7 @@ namespace iTunesFolderWatch
         /// Reads one track's alternating key and value children; any parse error drops only that
         /// track.
         /// </summary>
-        private void parseTrack(XPathNodeIterator nav2)
+        private void parseTrack(XPathNodeIterator nodes)
         {
             try
             {
@@ -148,37 +148,37 @@ namespace iTunesFolderWatch
                 string trackAlbum = "";
                 DateTime addedDate = DateTime.MinValue;
 
-                while ((nav2.MoveNext()))
+                while ((nodes.MoveNext()))
                 {
-                    string key = nav2.Current.Value;
+                    string key = nodes.Current.Value;
 
                     if (key.Equals("Track ID"))
                     {
-                        if ((nav2.MoveNext()))
+                        if ((nodes.MoveNext()))
                         {
-                            trackId = int.Parse(nav2.Current.Value);
+                            trackId = int.Parse(nodes.Current.Value);
                         }
                     }
                     else if (key.Equals("Name"))
                     {
-                        if ((nav2.MoveNext()))
+                        if ((nodes.MoveNext()))
                         {
-                            trackName = nav2.Current.Value;
+                            trackName = nodes.Current.Value;
                         }
                     }
                     else if (key.Equals("Artist"))
                     {
-                        if ((nav2.MoveNext()))
+                        if ((nodes.MoveNext()))
                         {
-                            trackArtist = nav2.Current.Value;
+                            trackArtist = nodes.Current.Value;
                         }
 
                     }
                     else if (key.Equals("Location"))
                     {
-                        if ((nav2.MoveNext()))
+                        if ((nodes.MoveNext()))
                         {
-                            trackPath = nav2.Current.Value;
+                            trackPath = nodes.Current.Value;
 
                             trackPath = trackPath.Replace("file://localhost//", "//");
                             trackPath = trackPath.Replace("file://localhost/", string.Empty);
@@ -210,16 +210,16 @@ namespace iTunesFolderWatch
                     }
                     else if (key.Equals("Album"))
                     {
-                        if ((nav2.MoveNext()))
+                        if ((nodes.MoveNext()))
                         {
-                            trackAlbum = nav2.Current.Value;
+                            trackAlbum = nodes.Current.Value;
                         }
                     }
                     else if (key.Equals("Date Added"))
                     {
-                        if ((nav2.MoveNext()))
+                        if ((nodes.MoveNext()))
                         {
-                            addedDate = DateTime.Parse(nav2.Current.Value);
+                            addedDate = DateTime.Parse(nodes.Current.Value);
                         }
                     }
                 }
